@@ -127,7 +127,7 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
         {
             // Only with both devices: input 0 (microphone) is scaled by the volume and mixed with
             // input 1. With one device, volume is not applied.
-            micAndAmixParams += $"-filter_complex \"[0:a]volume={volume}[a0];[1:a][a0]amix=inputs=2\" ";
+            micAndAmixParams += $"-filter_complex \"[0:a]volume={volume.ToString(System.Globalization.CultureInfo.InvariantCulture)}[a0];[1:a][a0]amix=inputs=2\" ";
         }
 
         micAndAmixParams += ffmpegArguments;

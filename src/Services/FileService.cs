@@ -90,6 +90,10 @@ public class FileService(ILogger<FileService> logger, IPlayRoomApi api)
                             TimeSpan.FromSeconds(5));
                     });
                 }
+                else
+                {
+                    PostProcessFile(fileInfo, backupSettings);
+                }
             }
             catch (Exception ex)
             {

@@ -382,7 +382,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
             {
                 // A JSON "message" field in the error body replaces the default text. An
                 // unparsable or missing body keeps the default.
-                var data = System.Text.Json.Nodes.JsonNode.Parse(room.Error.Content);
+                var data = System.Text.Json.Nodes.JsonNode.Parse((room.Error as ApiException)?.Content);
                 var dataMessage = data["message"].ToString();
                 if (!string.IsNullOrEmpty(dataMessage))
                 {

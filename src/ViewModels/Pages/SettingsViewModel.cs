@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using PlayRoomClient.Models;
 using PlayRoomClient.Services;
 using PlayRoomClient.Views.Pages;
-using SelroVio.Models;
 using Wpf.Ui;
 using Wpf.Ui.Controls;
 

@@ -1,0 +1,6 @@
+namespace PlayRoomClient.GlobalHotKey;
+
+public class KeyPressedEventArgs(HotKey hotKey) : EventArgs
+{
+    public HotKey HotKey { get; } = hotKey;
+}

@@ -1,0 +1,6 @@
+namespace PlayRoomClient.Models;
+
+/// <summary>
+/// The pause/play hotkey was pressed.
+/// </summary>
+public class RecordingPlayPauseMessage;

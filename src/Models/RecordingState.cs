@@ -1,0 +1,8 @@
+namespace PlayRoomClient.Models;
+
+public enum RecordingState
+{
+    Stopped,
+    Recording,
+    Paused
+}

@@ -1,0 +1,5 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace PlayRoomClient.Models;
+
+public class RecordingStateChangedMessage(RecordingState value) : ValueChangedMessage<RecordingState>(value);

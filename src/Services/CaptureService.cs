@@ -77,9 +77,9 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
             await Task.Run(() => _process.WaitForExit());
 
             // _process may already be null here because Stop or StopProcess disposes and clears it
-            // while this method waits.
+            // while this method waits; the exit code is then unknown and not reported.
             var processExitCode = _process?.ExitCode;
-            if (processExitCode != 0)
+            if (processExitCode is not null and not 0)
             {
                 Console.WriteLine("The command ended with an error.");
             }
@@ -180,22 +180,25 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
 
     private void StopProcess()
     {
-        if (_process == null || _process.HasExited)
+        lock (_lockObj)
         {
-            return;
-        }
+            if (_process == null || _process.HasExited)
+            {
+                return;
+            }
 
-        try
-        {
-            _process.Kill();
-        }
-        catch (Exception ex)
-        {
-            logger.LogError(ex, "Error during kill ffmpeg process.");
-        }
-        finally
-        {
-            DisposeProcess();
+            try
+            {
+                _process.Kill();
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Error during kill ffmpeg process.");
+            }
+            finally
+            {
+                DisposeProcess();
+            }
         }
     }
 

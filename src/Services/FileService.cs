@@ -95,6 +95,10 @@ public class FileService(ILogger<FileService> logger, IPlayRoomApi api)
                     PostProcessFile(fileInfo, backupSettings);
                 }
             }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                break;
+            }
             catch (Exception ex)
             {
                 logger.LogError(ex, "Error during upload file.");

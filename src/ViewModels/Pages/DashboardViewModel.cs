@@ -39,6 +39,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
     private readonly IPlayRoomApi _api;
     
     private bool _isInitialized;
+    private int _previewVersion;
 
     /// <summary>
     /// Shown until the first captured frame replaces it, and on every page instance.
@@ -249,12 +250,14 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
         {
             // The running capture is stopped first so only one capture loop feeds the preview.
             ScreenCapturer.StopCapture(); // Stop if it's already running
+            var version = ++_previewVersion;
 
             // The restart waits a second on a worker thread, so the UI thread is not blocked while
-            // the previous capture winds down.
+            // the previous capture winds down. A later start or stop within that second cancels it.
             Task.Run(() =>
             {
                 Thread.Sleep(TimeSpan.FromSeconds(1));
+                if (version != _previewVersion) return;
                 ScreenCapturer.StartCapture(bitmap =>
                 {
                     try
@@ -269,7 +272,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
                         // ignored
                     }
                 }, GetMonitorIndex(), default);
-            });
+            }).ContinueWith(t => _logger.LogError(t.Exception, "Error starting preview monitor"), TaskContinuationOptions.OnlyOnFaulted);
         }
         catch (Exception e)
         {
@@ -279,6 +282,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
 
     private void StopPreviewMonitor()
     {
+        _previewVersion++;
         ScreenCapturer.StopCapture();
     }
 
@@ -416,9 +420,9 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
         }
 
         StopPreviewMonitor();
-        // A fresh start resets the time. Resume through PauseResumeRecord does not, so paused
-        // recordings keep counting on.
-        RecordingTime = TimeSpan.Zero;
+        // A fresh start resets the time. Resume, through Start or PauseResumeRecord, does not, so
+        // paused recordings keep counting on.
+        if (!IsRecording) RecordingTime = TimeSpan.Zero;
         StartRecording();
     }
 
@@ -527,8 +531,8 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
     {
         ApplicationSettings = _settingsService.GetSettings();
         // The first navigation skips this, because the constructor already started the preview
-        // when it set SelectedMonitor.
-        if (_isInitialized)
+        // when it set SelectedMonitor. A running or paused recording keeps it stopped.
+        if (_isInitialized && !IsRecording)
         {
             StartPreviewMonitor();
         }

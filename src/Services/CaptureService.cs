@@ -98,11 +98,11 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
 
         var display = options.Display.CurrentSetting;
 
-        var offsetX = $"-offset_x {display.Position.X} -offset_y {display.Position.Y}";
+        var offset = $"-offset_x {display.Position.X} -offset_y {display.Position.Y}";
         var videoSize = $"-video_size {display.Resolution.Width}x{display.Resolution.Height}";
         var scale = settings.Record.VideoResolution == VideoResolution.P720 ? "-vf scale=1280:720" : "";
 
-        var ffmpegArguments = settings.Ffmpeg.Arguments.Replace("#OFFSET#", offsetX)
+        var ffmpegArguments = settings.Ffmpeg.Arguments.Replace("#OFFSET#", offset)
             .Replace("#VIDEO_SIZE#", videoSize)
             .Replace("#VIDEO_QUALITY#", $"-crf {settings.Record.VideoQuality}")
             .Replace("#VIDEO_SCALE#", scale);

@@ -149,7 +149,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
     /// Case-insensitive substring keywords. A device is listed when its name contains any one of
     /// them.
     /// </summary>
-    private readonly ISet<string> _MicrophoneDevices = new HashSet<string>()
+    private readonly ISet<string> _microphoneKeywords = new HashSet<string>()
     {
         "Mic",
         "Микрофон",
@@ -194,8 +194,8 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
         _deviceEnumerator = new MMDeviceEnumerator();
         // Render default device, so SystemVolume is the output level. The scalar is 0..1, so 0.42
         // shows as "42".
-        var defaultInputDevice = _deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
-        SystemVolume = (defaultInputDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100).ToString("0");
+        var defaultOutputDevice = _deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+        SystemVolume = (defaultOutputDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 100).ToString("0");
 
         LoadMicrophones();
         SelectedMicrophone = AudioDevices.FirstOrDefault(d => d.Name.Contains("Micro"));
@@ -321,7 +321,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
 
         foreach (var audioDevice in FfmpegHelper.GetAudioDevices())
         {
-            if (_MicrophoneDevices.Any(keyword =>
+            if (_microphoneKeywords.Any(keyword =>
                     audioDevice.Name.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
             {
                 AudioDevices.Add(audioDevice);

@@ -50,7 +50,6 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
         // reopens and appends to the log file.
         _process.ErrorDataReceived += (sender, e) =>
         {
-            var data = e.Data;
             using (var writer = File.AppendText(logFilePath))
             {
                 writer.WriteLine(e.Data);
@@ -58,7 +57,7 @@ public class CaptureService(ILogger<CaptureService> logger, SettingsService sett
 
             // Any stderr line containing "error" in any case is treated as fatal and kills the
             // process rather than letting ffmpeg finish the file.
-            if (data != null && data.Contains("Error", StringComparison.OrdinalIgnoreCase))
+            if (e.Data != null && e.Data.Contains("Error", StringComparison.OrdinalIgnoreCase))
             {
                 logger.LogCritical("Error in ffmpeg process.");
                 ErrorOccurred?.Invoke("Сталася помилка під час запису. Перевірте або вимкніть аудіопристрої та спробуйте ще раз.");

@@ -226,7 +226,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
 
     private void RecordingPlayPauseMessageHandler(object r, RecordingPlayPauseMessage m)
     {
-        ((System.Windows.Application.Current)?.Dispatcher)?.Invoke(() =>
+        System.Windows.Application.Current?.Dispatcher.Invoke(() =>
         {
             if (RecordingState == RecordingState.Stopped)
             {
@@ -267,7 +267,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
                         // so the capture loop keeps running.
                         System.Windows.Application.Current?.Dispatcher.Invoke(() => { UpdatePreviewBitmap(bitmap); });
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         // ignored
                     }
@@ -393,7 +393,7 @@ public partial class DashboardViewModel : ObservableObject, INavigationAware, ID
                     message = dataMessage;
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
             }
 
